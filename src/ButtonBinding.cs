@@ -26,11 +26,11 @@ public class ButtonBinding : DataBindingBase, IMethodBindingContainer
 		//Register at button
 		GetComponent<Button>().onClick.AddListener(Invoke);
 
-		//Init path
-		UpdateBindingSource();
-
-		//and parameters
+		//Init parameters first, the binding update below reads them
 		InitializeMethodBindingParameters();
+
+		//and path
+		UpdateBindingSource();
 		methodBinding.UpdateBinding();
 	}
 

@@ -1,5 +1,4 @@
 using FullInspector;
-using PSUtil;
 using System.Reflection;
 using UnityEngine;
 

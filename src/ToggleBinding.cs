@@ -37,8 +37,8 @@ public class ToggleBinding : TwoWayBinding, IMethodBindingContainer
         // currentSource.
         if (mode == Mode.Event)
         {
-            UpdateBindingSource();
             InitializeMethodBindingParameters();
+            UpdateBindingSource();
             methodBinding.UpdateBinding();
         }
 	}

@@ -1,0 +1,7 @@
+/// <summary>
+/// A UI binding that Loc refreshes at every language change.
+/// </summary>
+public interface ILanguageChanged
+{
+	void OnLangugageChanged();
+}

@@ -1,0 +1,9 @@
+/// <summary>
+/// A component that calls a model method through its MethodBinding.
+/// </summary>
+public interface IMethodBindingContainer
+{
+	void InitializeMethodBindingParameters();
+
+	MethodBinding GetMethodBinding();
+}
