@@ -65,10 +65,6 @@ public sealed class Loc : PSMonoBehaviour {
 	protected override void Awake() {
 		base.Awake();
 
-		// The saved choice wins over defaultLanguage. It is applied before the dictionaries below
-		// are filled.
-		currentLanguage = PlayerPrefs.GetString("language", defaultLanguage);
-
 		instance = this;
 
 		foreach (LocInfo languageInfo in languages) {
@@ -89,6 +85,10 @@ public sealed class Loc : PSMonoBehaviour {
 			// The source asset is unloaded once parsed. The catalog holds the parsed entries.
 			Resources.UnloadAsset(catalogOb);
 		}
+
+		// The saved choice wins over defaultLanguage. It is applied once the dictionaries above
+		// are filled.
+		currentLanguage = PlayerPrefs.GetString("language", defaultLanguage);
 	}
 
 	private void Update() {
