@@ -94,7 +94,8 @@ public abstract class DataBindingBase : PSMonoBehaviour
 
     protected virtual void OnEnable()
     {
-        OnAnyEnable();
+        if (firstEnableCompleted)
+            OnAnyEnable();
     }
 
 

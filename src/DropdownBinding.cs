@@ -141,21 +141,24 @@ public class DropdownBinding : TwoWayBinding
 					//Update the dropdown!
 
 					List<Dropdown.OptionData> options = new List<Dropdown.OptionData>();
+					var shownItems = new List<object>();
 
 					// Each element is cast to IItem, so a list holding other types throws here.
 					foreach (IItem item in listSource)
 					{
-						// Filtered items are left out of the options but stay in listSource, so
-						// indices can differ from listSource.
+						// Filtered items are left out of the options and of listSource, so option
+						// indices are indices into listSource.
 						if (filter != null && !filter.ShouldInclude(item, listSource))
 							continue;
 
+						shownItems.Add(item);
 						if (item == null)
 							options.Add(new Dropdown.OptionData(captionForNull));
 						else
 							options.Add(new Dropdown.OptionData(item.GetName(), item.GetIcon()));
 					}
 
+					listSource = shownItems;
 					dropdown.options = options;
 				}
 			}

@@ -28,7 +28,7 @@ public class SliderBinding : TwoWayBinding
     {
         if (initializeMode == TwoWayBinding.InitializeMode.SetSource)
         {
-            SetBindingSource(slider.value);
+            SliderValueChanged(slider.value);
         }
         else if (initializeMode == TwoWayBinding.InitializeMode.UpdateBinding)
         {
@@ -42,7 +42,8 @@ public class SliderBinding : TwoWayBinding
 
     void SliderValueChanged(float value)
     {
-        SetBindingSource(value);
+        // An int source takes the slider's value rounded, as a float cannot be cast to it.
+        SetBindingSource(currentSource is int ? (object)Mathf.RoundToInt(value) : value);
     }
 
     protected override void UpdateBinding(object value)
