@@ -71,7 +71,7 @@ public static class PSRuntimeSerializerHelper {
 
         string path = GetGameObjectPath(transform.parent);
 
-        if (!path.StartsWith(currentRootPath)) throw new Exception("Object is not relative to current root");
+        if (!path.StartsWith(currentRootPath + "/")) throw new Exception("Object is not relative to current root");
 
         // Strips the root path and its slash: root "Level", parent "Level/Props/A" gives
         // "Props/A".
