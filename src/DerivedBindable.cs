@@ -1,11 +1,9 @@
 using UnityEngine;
 using System;
 using FullInspector;
-using FullSerializer;
 
 public class DerivedBindable<T> : Bindable {
     [ShowInInspector]
-    [fsIgnore]
     public T value
     {
         get

@@ -502,7 +502,7 @@ namespace FullSerializer
         }
 
         /// <summary>
-        /// The serialized instance fields and read-write properties of type and its bases, base members
+        /// The serialized instance fields and read-write auto-properties of type and its bases, base members
         /// first; a derived member replaces a base one of the same name.
         /// </summary>
         List<Member> Members(Type type)
@@ -528,7 +528,7 @@ namespace FullSerializer
                         found.Add(new Member { Name = f.Name, Type = f.FieldType, Field = f });
                 foreach (var p in t.GetProperties(declared))
                     if (p.GetIndexParameters().Length == 0 && p.GetMethod != null && p.SetMethod != null
-                        && Included(p, p.PropertyType, p.GetMethod.IsPublic && p.SetMethod.IsPublic, false))
+                        && Included(p, p.PropertyType, p.GetMethod.IsPublic && p.SetMethod.IsPublic && t.GetField("<" + p.Name + ">k__BackingField", declared) != null, false))
                         found.Add(new Member { Name = p.Name, Type = p.PropertyType, Property = p });
                 foreach (var m in found)
                 {
