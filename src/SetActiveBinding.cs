@@ -28,11 +28,9 @@ public class SetActiveBinding : DataBindingBase
 
     protected override void UpdateBinding(object value)
 	{
-		// A null value also reaches the bool check below and logs an error.
 		if (value == null)
 			gameObject.SetActive(inverse);
-
-		if (value is bool)
+		else if (value is bool)
 			gameObject.SetActive((bool)value ^ inverse);
 		else
 			Debug.LogError("Value must be bool!", gameObject);

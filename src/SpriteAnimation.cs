@@ -103,10 +103,10 @@ public class SpriteAnimation : PSMonoBehaviour
 	/// </summary>
 	void GetNextFrame()
 	{
-		currentFrame++;
-		if (currentFrame < frames.Length && currentFrame <= lastFrame)
+		int next = currentFrame + 1;
+		if (next < frames.Length && next <= lastFrame)
 		{
-			SetFrame(currentFrame);
+			SetFrame(next);
 		}
 		else if (loopBegin >= 0 && loopBegin < length && loopBegin <= lastFrame)
 		{

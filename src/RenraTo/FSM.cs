@@ -124,6 +124,7 @@ namespace RenraTo {
                 if (b.initOnStartup) {
                     b.ForceDeserialize();
                     b.InitBinding();
+                    b.ForceUpdateBindingFromInspector();
                 }
             }
         }
