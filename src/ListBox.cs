@@ -41,9 +41,7 @@ public class ListBox : MonoBehaviour
 
 	public Transform CreateTemplateTrailer()
 	{
-		Transform t = AddChild(Instantiate(trailer), false);
-		t.SetAsLastSibling();
-		return t;
+		return AddChild(Instantiate(trailer), false);
 	}
 
 	/// <summary>
