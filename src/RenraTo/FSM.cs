@@ -96,10 +96,7 @@ namespace RenraTo {
                 traverse = gameObject.AddComponent<FSMTraverse>();
                 InitializeFSM();
                 InitializeFSMStates();
-                // Bindings found here are added again by InitializeTransform below, so the same
-                // binding can sit in the list twice.
                 nodeBindings.Clear();
-                transform.GetComponentsInChildren<FSMNodeBinding>(true, nodeBindings);
 
                 InitializeTransform (transform);
             }
@@ -129,8 +126,8 @@ namespace RenraTo {
         }
 
         /// <summary>
-        /// Only drops bindings from this FSM's list; the data bindings started in
-        /// InitializeTransform are not touched here.
+        /// Drops the tracked bindings from this FSM's list and from their nodes; the data bindings
+        /// started in InitializeTransform are not touched here.
         /// </summary>
         public void DeinitializeTransform(Transform transf) {
             FSMNodeBinding[] bindings = transf.GetComponentsInChildren<FSMNodeBinding>(true);
@@ -139,6 +136,7 @@ namespace RenraTo {
                 FSMNodeBinding b = bindings[i];
                 if (nodeBindings.Contains(b)) {
                     nodeBindings.Remove(b);
+                    GetState(b.source).bindings.Remove(b);
                 }
             }
         }

@@ -208,6 +208,9 @@ namespace RenraTo {
         public void OnRefresh () {
             foreach (FSMNodeBinding b in bindings.ToList()) {
                 b.OnRefresh();
+                foreach (var ab in b.attachedBindings) {
+                    ab.OnRefresh();
+                }
             }
         }
 
