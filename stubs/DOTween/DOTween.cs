@@ -75,26 +75,6 @@ namespace DG.Tweening
             TweenManager.Remove(this);
         }
 
-        internal void DoComplete()
-        {
-            if (!Alive)
-                return;
-            if (TargetLost)
-            {
-                DoKill();
-                return;
-            }
-            if (!started)
-            {
-                started = true;
-                Startup();
-            }
-            elapsed = duration;
-            Apply(1f);
-            completed = true;
-            TweenManager.Remove(this);
-        }
-
         internal static float Evaluate(Ease ease, float t)
         {
             switch (ease)
@@ -289,19 +269,6 @@ namespace DG.Tweening
         {
             return new WaitForTweenCompletion(t);
         }
-
-        /// <summary>Stops the tween; with complete it first jumps to the end value.</summary>
-        public static void Kill(this Tween t, bool complete = false)
-        {
-            if (complete)
-                t.DoComplete();
-            else
-                t.DoKill();
-        }
-
-        public static bool IsActive(this Tween t) { return t.Alive; }
-
-        public static bool IsComplete(this Tween t) { return t.completed; }
 
         sealed class WaitForTweenCompletion : CustomYieldInstruction
         {

@@ -12,19 +12,12 @@ namespace FullSerializer
         public static readonly fsResult Success = new fsResult();
 
         public bool Failed { get { return _failed; } }
-        public bool Succeeded { get { return !_failed; } }
         /// <summary>Messages on a result that did not fail.</summary>
         public bool HasWarnings { get { return !_failed && _messages != null && _messages.Count > 0; } }
         public IEnumerable<string> RawMessages { get { return _messages ?? new List<string>(); } }
         public string FormattedMessages { get { return _messages == null ? "" : string.Join("\n", _messages); } }
 
-        public static fsResult Warn(string message) { return new fsResult { _messages = new List<string> { message } }; }
         public static fsResult Fail(string message) { return new fsResult { _failed = true, _messages = new List<string> { message } }; }
-
-        public void AddMessage(string message)
-        {
-            _messages = new List<string>(RawMessages) { message };
-        }
 
         /// <summary>Takes the other's messages, and its failure if it failed.</summary>
         public void AddMessages(fsResult other)
@@ -42,12 +35,6 @@ namespace FullSerializer
         {
             a.AddMessages(b);
             return a;
-        }
-
-        public fsResult AssertSuccess()
-        {
-            if (_failed) throw new Exception(FormattedMessages);
-            return this;
         }
 
         public fsResult AssertSuccessWithoutWarnings()

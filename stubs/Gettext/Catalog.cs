@@ -12,8 +12,6 @@ namespace GNU.Gettext
         public string String { get; internal set; }
         public string PluralString { get; internal set; }
         public string Context { get; internal set; }
-        public bool HasContext { get { return Context != null; } }
-        public bool HasPlural { get { return PluralString != null; } }
         public List<string> Translations { get; private set; }
 
         public CatalogEntry()
@@ -36,9 +34,6 @@ namespace GNU.Gettext
         /// <summary>Language from the header, else the loaded file's name without extension.</summary>
         public string LocaleCode { get; private set; }
 
-        public int Count { get { return entries.Count; } }
-
-        public IEnumerable<CatalogEntry> Entries { get { return entries.Values; } }
 
         /// <summary>The entry with that msgid and context (null = no msgctxt), or null.</summary>
         public CatalogEntry FindItem(string msgID, string msgContext)
