@@ -70,7 +70,6 @@ namespace UnityEngine
 
         /// <summary>Time in the state: 1 per second since it was entered (it keeps growing past 1).</summary>
         public float normalizedTime => time;
-        public bool IsName(string name) => name == stateName;
     }
 
     /// <summary>No controller: a state is just a name. Play(name) and SetTrigger(name) both enter the

@@ -52,11 +52,6 @@ namespace UnityEngine
         {
             if (obj) Engine.pendingDestroy.Add(obj);
         }
-
-        public static void DestroyImmediate(Object obj)
-        {
-            Engine.DestroyNow(obj);
-        }
     }
 
     public class ScriptableObject : Object
@@ -82,8 +77,6 @@ namespace UnityEngine
 
         public Transform transform { get; private set; }
         public GameObject gameObject { get { return this; } }
-
-        public GameObject() : this("New Game Object") { }
 
         public GameObject(string name) : this(name, new Type[0]) { }
 
@@ -165,8 +158,6 @@ namespace UnityEngine
                 Collect(child.gameObject, includeInactive, result);
         }
 
-        public T GetComponentInParent<T>() { return GetComponentsInParent<T>().FirstOrDefault(); }
-
         public T[] GetComponentsInParent<T>(bool includeInactive = false)
         {
             var result = new List<T>();
@@ -208,7 +199,6 @@ namespace UnityEngine
         public T GetComponentInChildren<T>(bool includeInactive = false) { return m_gameObject.GetComponentInChildren<T>(includeInactive); }
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return m_gameObject.GetComponentsInChildren<T>(includeInactive); }
         public void GetComponentsInChildren<T>(bool includeInactive, List<T> result) { m_gameObject.GetComponentsInChildren(includeInactive, result); }
-        public T GetComponentInParent<T>() { return m_gameObject.GetComponentInParent<T>(); }
         public T[] GetComponentsInParent<T>(bool includeInactive = false) { return m_gameObject.GetComponentsInParent<T>(includeInactive); }
     }
 
@@ -246,17 +236,6 @@ namespace UnityEngine
             Scheduler.Advance(co);
             return co;
         }
-
-        public void StopCoroutine(Coroutine routine)
-        {
-            if (routine != null) routine.stopped = true;
-        }
-
-        public void StopAllCoroutines()
-        {
-            foreach (var co in Engine.coroutines)
-                if (co.owner == this) co.stopped = true;
-        }
     }
 
     public class Transform : Component, IEnumerable
@@ -269,10 +248,8 @@ namespace UnityEngine
         public Vector3 localScale { get; set; } = Vector3.one;
 
         public Transform parent { get { return parentField; } set { SetParent(value, true); } }
-        public Transform root { get { return parentField == null ? this : parentField.root; } }
         public int childCount { get { return children.Count; } }
         public Transform GetChild(int index) { return children[index]; }
-        public int GetSiblingIndex() { return parentField == null ? 0 : parentField.children.IndexOf(this); }
 
         public void SetSiblingIndex(int index)
         {
@@ -282,7 +259,6 @@ namespace UnityEngine
         }
 
         public void SetAsFirstSibling() { SetSiblingIndex(0); }
-        public void SetAsLastSibling() { SetSiblingIndex(int.MaxValue); }
 
         public void SetParent(Transform parent) { SetParent(parent, true); }
 
@@ -320,9 +296,6 @@ namespace UnityEngine
             set { localRotation = parentField == null ? value : Quaternion.Inverse(parentField.rotation) * value; }
         }
 
-        public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value.x, value.y, value.z); } }
-        public Vector3 localEulerAngles { get { return localRotation.eulerAngles; } set { localRotation = Quaternion.Euler(value.x, value.y, value.z); } }
-
         public Vector3 TransformPoint(Vector3 point) { return position + rotation * Vector3.Scale(lossyScale, point); }
 
         public Vector3 InverseTransformPoint(Vector3 point)
@@ -347,11 +320,9 @@ namespace UnityEngine
         public IEnumerator GetEnumerator() { return children.ToList().GetEnumerator(); }
     }
 
-    public class RectTransform : Transform
-    {
-        public Vector2 anchoredPosition { get { return localPosition; } set { localPosition = new Vector3(value.x, value.y, localPosition.z); } }
-        public Vector2 sizeDelta { get; set; }
-    }
+
+
+    public class RectTransform : Transform { }
 
     public enum LogType { Error, Assert, Warning, Log, Exception }
 
@@ -359,7 +330,6 @@ namespace UnityEngine
     {
         public delegate void LogCallback(string condition, string stackTrace, LogType type);
         public static event LogCallback logMessageReceived;
-        public static bool isPlaying { get { return true; } }
 
         internal static void Log(LogType type, string message, string stackTrace)
         {
@@ -395,7 +365,6 @@ namespace UnityEngine
         public static float deltaTime { get; internal set; }
         public static float unscaledTime { get; internal set; }
         public static float unscaledDeltaTime { get; internal set; }
-        public static float realtimeSinceStartup { get { return unscaledTime; } }
         public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; internal set; }
     }
