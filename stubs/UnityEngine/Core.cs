@@ -76,7 +76,6 @@ namespace UnityEngine
         bool m_activeSelf = true;
 
         public Transform transform { get; private set; }
-        public GameObject gameObject { get { return this; } }
 
         public GameObject(string name) : this(name, new Type[0]) { }
 
@@ -238,7 +237,7 @@ namespace UnityEngine
         }
     }
 
-    public class Transform : Component, IEnumerable
+    public class Transform : Component
     {
         internal readonly List<Transform> children = new List<Transform>();
         internal Transform parentField;
@@ -316,8 +315,6 @@ namespace UnityEngine
             }
             return t;
         }
-
-        public IEnumerator GetEnumerator() { return children.ToList().GetEnumerator(); }
     }
 
 
