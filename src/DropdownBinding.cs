@@ -195,8 +195,10 @@ public class DropdownBinding : TwoWayBinding
 			dropdown.value = (int) value;
 		else if (mode == bindingMode.ObjectMode)
 		{
-            // IndexOf gives -1 for a value missing from the list.
-            dropdown.value = listSource.IndexOf(value);
+            // IndexOf gives -1 for a value missing from the list; with no list the error is
+            // already logged.
+            if (listSource != null)
+                dropdown.value = listSource.IndexOf(value);
 		}
 		else
 			Debug.LogError("Unexpected type: " + value.GetType().GetFullName() + " for mode " + mode, gameObject);

@@ -9,10 +9,10 @@ public abstract class FSMBoundScriptBase : FSMNodeBinding
 {
 	public override bool InitializeBinding(FSM fsm)
 	{
-		// Starts disabled whatever the node's state, so the script runs only between OnEnter and
-		// OnExit.
+		// Enabled only while its node is active, so the script runs only between OnEnter and
+		// OnExit, also when it arrives in an FSMPrefab under an active node.
 		bool successful = base.InitializeBinding(fsm);
-		enabled = false;
+		enabled = successful && sourceState.isActive;
 		return successful;
 	}
 

@@ -21,8 +21,9 @@ public class FSMSetActiveNodeBinding : FSMNodeBinding
 	{
 		bool successful = base.InitializeBinding(fsm);
 		animator = GetComponent<Animator>();
-		// Throws if base initialization found no FSM, because sourceState needs sourceFSM.
-		gameObject.SetActive(sourceState.isActive ^ inverse);
+		// Only a binding the base accepted has a state in this FSM.
+		if (successful)
+			gameObject.SetActive(sourceState.isActive ^ inverse);
 		return successful;
 	}
 

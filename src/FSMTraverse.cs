@@ -146,11 +146,12 @@ public class FSMTraverse : PSMonoBehaviour {
 		if (info.collision) {
 			info.collision = false;
 			// The request is re-enqueued at the back with its flags reset, so the next queue drain
-			// can retry it.
+			// can retry it; this coroutine ends when the retry has finished.
 			traverseQueue.Enqueue(info);
 			info.inProgress = false;
 
 			if (info.target.fsm.logTraverseInfo) Debug.Log("Collision while traversing to " + info.target.model.name);
+			yield return WaitForTraverse(info);
 		}
 		else {
 			info.isFinished = true;
@@ -165,6 +166,7 @@ public class FSMTraverse : PSMonoBehaviour {
 				if (info.target.isActive && info.target.container.lockedBy == null) {
 					if (info.target.fsm.logTraverseInfo) Debug.Log("Node from queue already active: " + info.target.model.name);
 					traverseQueue.Dequeue();
+					info.isFinished = true;
 					continue;
 				}
 

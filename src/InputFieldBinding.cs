@@ -27,13 +27,13 @@ public class InputFieldBinding : TwoWayBinding
 	{
 		try
 		{
-			// The parse target is the current source's runtime type; a null source reaches the
-			// error branch and throws, caught below.
+			// The parse target is the current source's runtime type; a null source can only be a
+			// string.
 			if (currentSource is int)
 				SetBindingSource(int.Parse(value));
 			else if (currentSource is float)
 				SetBindingSource(float.Parse(value));
-			else if (currentSource is string)
+			else if (currentSource is string || currentSource == null)
 				SetBindingSource(value);
 			else
 				Debug.LogError("Input field binding cannot handle type: " + currentSource.GetType().GetFullName(), gameObject);

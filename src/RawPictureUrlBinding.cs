@@ -19,6 +19,7 @@ public class RawPictureUrlBinding : DataBindingBase
     /// inactive object.
     /// </summary>
     string urlToLoad = null;
+    bool hiddenByFailedLoad;
 
 #pragma warning disable 0414
     private RawImage image;
@@ -61,7 +62,15 @@ public class RawPictureUrlBinding : DataBindingBase
             if (isActiveAndEnabled)
                 StartCoroutine(LoadImageFromUrl(image, url));
             else
+            {
                 urlToLoad = url;
+                // Showing an object hidden by a failed load starts the load from OnAnyEnable.
+                if (hiddenByFailedLoad)
+                {
+                    hiddenByFailedLoad = false;
+                    gameObject.SetActive(true);
+                }
+            }
 		}
 		else
 		{
@@ -84,6 +93,7 @@ public class RawPictureUrlBinding : DataBindingBase
 		}
 		else
 		{
+			hiddenByFailedLoad = true;
 			image.gameObject.SetActive(false);
 		}
 	}

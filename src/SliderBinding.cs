@@ -17,7 +17,8 @@ public class SliderBinding : TwoWayBinding
         slider = GetComponent<Slider>();
         slider.onValueChanged.AddListener(SliderValueChanged);
 
-        UpdateBindingSource();
+        // Only resolved here: OnAnyEnable, right after, pulls or pushes the value as the mode says.
+        currentSource = GetBindingSource();
     }
 
     /// <summary>

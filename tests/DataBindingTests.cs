@@ -248,9 +248,11 @@ public class DataBindingTests : SceneTest
         var count = countBinding.GetComponent<Slider>();
         count.maxValue = 10;
         count.wholeNumbers = true;
+        count.value = 8;
         Run();
         Assert.Equal(0.25f, ratio.value);
-        Assert.Equal(3f, count.value);
+        Assert.Equal(8f, count.value);
+        Assert.Equal(8, model.count.value);
         ratio.value = 0.5f;
         count.value = 7;
         Assert.Equal(0.5f, model.ratio.value);
@@ -264,6 +266,7 @@ public class DataBindingTests : SceneTest
     public void InputFieldWritesBackWhenEditingEnds()
     {
         Scene();
+        model.title.value = null;
         var count = Add<InputFieldBinding>("count").GetComponent<InputField>();
         var ratio = Add<InputFieldBinding>("ratio").GetComponent<InputField>();
         var title = Add<InputFieldBinding>("title").GetComponent<InputField>();
@@ -326,5 +329,17 @@ public class DataBindingTests : SceneTest
         Assert.Equal(0, kind.value);
         Assert.Equal(0, objects.value);
         Assert.Empty(errors);
+    }
+
+    [Fact]
+    public void DropdownObjectModeWithoutBindingSourceOnlyLogs()
+    {
+        Scene();
+        model.item.value = new Item { name = "x" };
+        Add<DropdownBinding>("item");
+        Run();
+        model.item.value = new Item { name = "y" };
+        Assert.NotEmpty(errors);
+        Assert.All(errors, e => Assert.Contains("requires an FSMBindingSource", e));
     }
 }

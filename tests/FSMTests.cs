@@ -178,6 +178,7 @@ public class FSMTests : SceneTest
         prefab.AddComponent<FSMPrefab>();
         Child("Sub", prefab).AddComponent<FSMSetActiveNodeBinding>().source = a2;
         prefab.AddComponent<FSMEventNodeBinding>().source = b;
+        prefab.AddComponent<Bound>().source = a;
         var flag = Child("Flag", prefab);
         flag.SetActive(false);
         Bind<SetActiveBinding>(flag, model, "on");
@@ -187,6 +188,7 @@ public class FSMTests : SceneTest
         item.GetComponent<FSMEventNodeBinding>().onEnterEvent.AddListener(() => count++);
         item.SetActive(true);
         Frames(2);
+        Assert.True(item.GetComponent<Bound>().enabled);
         var sub = item.transform.Find("Sub").gameObject;
         Assert.False(sub.activeSelf);
         Go(a2, 3);
@@ -195,12 +197,57 @@ public class FSMTests : SceneTest
         Assert.True(item.transform.Find("Flag").gameObject.activeSelf);
         Go(b, 3);
         Assert.Equal(1, count);
+        Assert.False(item.GetComponent<Bound>().enabled);
 
         Go(a, 3);
         Object.Destroy(item);
         Frames(1);
         Go(b, 3);
         Assert.Equal(1, count);
+        Assert.Empty(errors);
+    }
+
+    [Fact]
+    public void NodeBindingWithoutNodeOrOfNestedFSMLeavesTheOthersWorking()
+    {
+        Build(false);
+        Child("NoNode", fsm.gameObject).AddComponent<FSMSetActiveNodeBinding>();
+        var x = Node("X", true);
+        var inner = NewFSM("Inner", x, Node("Y"));
+        inner.transform.SetParent(pages["B"].transform, false);
+        inner.gameObject.SetActive(true);
+        var innerPage = Page(inner, x);
+        fsm.gameObject.SetActive(true);
+        Frames(3);
+        Assert.True(pages["A"].activeSelf);
+        Assert.False(pages["B"].activeSelf || pages["P"].activeSelf);
+        Go(b, 3);
+        Assert.True(pages["B"].activeSelf && innerPage.activeSelf);
+        Assert.False(pages["A"].activeSelf);
+        Assert.Single(errors, e => e.StartsWith("UI Binding target cannot be null"));
+    }
+
+    [Fact]
+    public void TraverseCoroutineEndsWhenItsTraverseIsDone()
+    {
+        Build(false);
+        Animated(b, true, false);
+        fsm.gameObject.SetActive(true);
+        Frames(3);
+        Go(b, 1);
+        var done = new List<int>();
+        IEnumerator Wait(int id)
+        {
+            yield return fsm.traverse.TraverseTo(fsm.GetState(a2));
+            done.Add(id);
+        }
+        fsm.StartCoroutine(Wait(1));
+        fsm.StartCoroutine(Wait(2));
+        Frames(5);
+        Assert.Empty(done);
+        Frames(100);
+        Assert.Equal("A,A2", Shown());
+        Assert.Equal(new[] { 1, 2 }, done);
         Assert.Empty(errors);
     }
 

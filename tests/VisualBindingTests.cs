@@ -262,11 +262,17 @@ public class VisualBindingTests : SceneTest
         Assert.Single(errors);
 
         model.url.value = file("b.png", 2);
-        Frames(3);
-        Assert.Equal(1, shown());
-        go.SetActive(true);
         Until(() => shown() == 2);
+        Assert.True(go.activeSelf);
         Assert.Equal(2, shown());
+
+        root.SetActive(false);
+        model.url.value = file("c.png", 3);
+        Frames(3);
+        Assert.Equal(2, shown());
+        root.SetActive(true);
+        Until(() => shown() == 3);
+        Assert.Equal(3, shown());
         Assert.Single(errors);
         Directory.Delete(dir, true);
     }
