@@ -69,8 +69,8 @@ public class DropdownBinding : TwoWayBinding
 			if (boundType.IsEnum)
 			{
 				mode = bindingMode.EnumMode;
-				// Enum mode maps option index to enum value, so the dropdown needs exactly as many
-				// options as the enum has names.
+				// Enum mode maps option index to the enum value at that index, so the dropdown needs
+				// exactly as many options as the enum has names.
 				int enumCount = System.Enum.GetNames(boundType).Length;
 				if (enumCount != dropdown.options.Count)
 				{
@@ -170,7 +170,7 @@ public class DropdownBinding : TwoWayBinding
 		if (mode == bindingMode.IntMode)
 			SetBindingSource(value);
 		else if (mode == bindingMode.EnumMode)
-			SetBindingSource(System.Enum.ToObject(boundType, (byte) value));
+			SetBindingSource(System.Enum.GetValues(boundType).GetValue(value));
 		else if (mode == bindingMode.ObjectMode)
 		{
 			//Update list
@@ -192,7 +192,7 @@ public class DropdownBinding : TwoWayBinding
 		if (mode == bindingMode.IntMode && value is int)
 			dropdown.value = (int) value;
 		else if (mode == bindingMode.EnumMode && value is System.Enum)
-			dropdown.value = (int) value;
+			dropdown.value = System.Array.IndexOf(System.Enum.GetValues(boundType), value);
 		else if (mode == bindingMode.ObjectMode)
 		{
             // IndexOf gives -1 for a value missing from the list; with no list the error is

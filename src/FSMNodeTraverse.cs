@@ -111,7 +111,8 @@ public static class FSMNodeTraverse {
 		}
 
 		// The info is no longer needed at this point (and will not break stuff if the method is called multiple times).
-		if (info.checkOnly) yield break;
+		// A child step in collision leaves this node as it is, since the traverse is requeued.
+		if (info.checkOnly || info.collision) yield break;
 
 		// Cleared before OnExit yields, so code running during the exit sees no active node in
 		// this container.

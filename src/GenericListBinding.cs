@@ -65,8 +65,8 @@ public class GenericListBinding : DataBindingBase
 				Transform curTransform = transform.GetChild(childrenIndex);
 				curTransform.GetComponent<ListBoxItem>().dataSource = item;
 
-				// Add throws if the same item appears twice.
-				listBox.dataToTransfromDict.Add(item, curTransform);
+				// An item that appears twice maps to its last transform.
+				listBox.dataToTransfromDict[item] = curTransform;
 
 				childrenIndex++;
 			}

@@ -127,9 +127,8 @@ public class ListBoxBinding : DataBindingBase
                     t = listBox.CreateTemplateChild();
 
                 t.GetComponent<ListBoxItem>().dataSource = v;
-                // Adding the same item twice makes this Add throw, since dictionary keys must be
-                // unique.
-                listBox.dataToTransfromDict.Add(v, t);
+                // An item that appears twice maps to its last transform.
+                listBox.dataToTransfromDict[v] = t;
                 ++adeedChildCount;
             }
 

@@ -31,8 +31,8 @@ public class MethodBinding
 		if (parent.currentSource == null)
 			return;
 
-		// Cached after the first lookup; a later source of another type keeps the old MethodInfo.
-		if (methodInfo == null)
+		// Cached after the first lookup, and looked up again for a source of another type.
+		if (methodInfo == null || !methodInfo.DeclaringType.IsInstanceOfType(parent.currentSource))
 			methodInfo = parent.currentSource.GetType().GetMethod(methodName, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.FlattenHierarchy | BindingFlags.Instance);
 
 		userListBoxItemParameter = methodInfo != null && (methodInfo.GetParameters().Length == parameterTypes.Length + 1);

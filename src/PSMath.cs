@@ -46,8 +46,8 @@ public static class PSMath {
 
         float num2 = Vector3.Dot(lhs, rhs);
         num2 = Mathf.Clamp(num2, 0f, magnitude);
-        // parameter is 0..1 along the segment; for a degenerate segment this is 0/0 and gives NaN.
-        parameter = num2 / magnitude;
+        // parameter is 0..1 along the segment, and 0 for a zero-length one.
+        parameter = magnitude > 0f ? num2 / magnitude : 0f;
         return (lineStart + ((Vector3)(lhs * num2)));
     }
 

@@ -33,9 +33,12 @@ public class PSMonoBehaviourConverter : fsConverter {
             GameObject prefab;
 
             if (PSRuntimeSerializerHelper.prefabs.TryGetValue(storageType, out prefab)) {
-                GameObject prefabClone = GameObject.Instantiate(prefab);
                 // The clone stays inactive until its fields are restored, so its startup code does
-                // not run on half-loaded state.
+                // not run on half-loaded state: it is made from the prefab set inactive for the copy.
+                bool prefabActive = prefab.activeSelf;
+                prefab.SetActive(false);
+                GameObject prefabClone = GameObject.Instantiate(prefab);
+                prefab.SetActive(prefabActive);
                 prefabClone.SetActive(false);
                 instance = prefabClone.GetComponent(storageType);
             }

@@ -3,11 +3,12 @@ using UnityEngine;
 public static class PSRaycast {
 	/// <summary>
 	/// Finds the submesh holding the hit triangle by matching its three vertex indices, and returns
-	/// -1 without a mesh or a match. triangleIndex is only meaningful for MeshCollider hits.
+	/// -1 without a mesh, a hit triangle or a match. triangleIndex is only meaningful for MeshCollider
+	/// hits and is -1 for other colliders.
 	/// </summary>
 	public static int GetMaterialIndexFromHit(RaycastHit hit) {
 		Mesh mesh = GetMesh(hit.collider.gameObject);
-		if (mesh) {
+		if (mesh && hit.triangleIndex >= 0) {
 			int[] a = new[] {
 				mesh.triangles[hit.triangleIndex * 3], mesh.triangles[hit.triangleIndex * 3 + 1],
 				mesh.triangles[hit.triangleIndex * 3 + 2]
@@ -26,7 +27,7 @@ public static class PSRaycast {
 
 	public static Material GetMaterialFromHit(RaycastHit hit) {
 		Mesh mesh = GetMesh(hit.collider.gameObject);
-		if (mesh) {
+		if (mesh && hit.triangleIndex >= 0) {
 			int[] a = new[] {
 				mesh.triangles[hit.triangleIndex * 3], mesh.triangles[hit.triangleIndex * 3 + 1],
 				mesh.triangles[hit.triangleIndex * 3 + 2]
@@ -36,7 +37,7 @@ public static class PSRaycast {
 				for (int r = 0; r < b.Length; r += 3) {
 					if (b[r] == a[0] && b[r + 1] == a[1] && b[r + 2] == a[2]) {
 						// Assumes renderer materials are ordered like submeshes.
-						return hit.collider.GetComponent<Renderer>().materials[m];
+						return hit.collider.GetComponent<Renderer>().sharedMaterials[m];
 					}
 				}
 			}

@@ -64,12 +64,14 @@ public static class PSRuntimeSerializerHelper {
 
     public static string GetRelativePath(Transform transform) {
 
-        // With no root, top-level objects store null, which on load leaves them without a parent.
+        // With no root, top-level objects store null, which on load leaves them without a parent,
+        // and others their parent's whole path.
         if (transform.parent == null && currentRoot == null) return null;
         if (transform.parent == null) throw new Exception("Object is not relative to current root");
         if (transform.parent == currentRoot) return string.Empty;
 
         string path = GetGameObjectPath(transform.parent);
+        if (currentRoot == null) return path;
 
         if (!path.StartsWith(currentRootPath + "/")) throw new Exception("Object is not relative to current root");
 
@@ -83,6 +85,8 @@ public static class PSRuntimeSerializerHelper {
         if (relativePath == null) return null;
         // An empty path means directly under the root.
         if (relativePath.Equals(string.Empty)) return currentRoot;
+        // With no root, the path is a whole path from the scene's top.
+        if (currentRoot == null) return GameObject.Find("/" + relativePath).transform;
 
         return currentRoot.Find(relativePath);
     }

@@ -20,6 +20,9 @@ public class RawPictureUrlBinding : DataBindingBase
     /// </summary>
     string urlToLoad = null;
     bool hiddenByFailedLoad;
+    // The newest load, which alone may set the image, and the texture it loaded last.
+    string loadingUrl;
+    Texture loadedTexture;
 
 #pragma warning disable 0414
     private RawImage image;
@@ -84,10 +87,16 @@ public class RawPictureUrlBinding : DataBindingBase
 	/// </summary>
 	IEnumerator LoadImageFromUrl(RawImage image, string url)
 	{
+        loadingUrl = url;
         SpriteHolder spriteHolder = new SpriteHolder();
         yield return StartCoroutine(GetSpriteFromUrl(url, spriteHolder, gameObject));
+        if (url != loadingUrl)
+            yield break;
         if (spriteHolder.sprite != null)          
 		{
+            if (loadedTexture != null)
+                Destroy(loadedTexture);
+            loadedTexture = spriteHolder.sprite;
             image.texture = spriteHolder.sprite;
 			image.gameObject.SetActive(true);
 		}

@@ -26,6 +26,7 @@ public class DataBindingTests : SceneTest
         public Bindable<Item> item = new Bindable<Item>();
         public BindableList<Item> items = new BindableList<Item>();
         public List<object> calls = new List<object>();
+        public Bindable<object> target = new Bindable<object>();
 
         public void Hit() { calls.Add("hit"); }
         public void Pick(object data) { calls.Add(data); }
@@ -201,6 +202,25 @@ public class DataBindingTests : SceneTest
         pick.GetComponent<Button>().onClick.Invoke();
         pick.GetComponent<Button>().onClick.Invoke();
         Assert.Equal(new object[] { "hit", "hit", "data", "data" }, model.calls);
+        Assert.Empty(errors);
+    }
+
+    public class Counter { public int hits; public void Hit() { hits++; } }
+
+    [Fact]
+    public void ButtonCallsTheMethodOfANewSourceOfAnotherType()
+    {
+        Scene();
+        model.target.value = model;
+        var button = Add<ButtonBinding>("target");
+        button.methodBinding.methodName = "Hit";
+        button.noRepeatGuard = true;
+        Run();
+        var counter = new Counter();
+        model.target.value = counter;
+        button.GetComponent<Button>().onClick.Invoke();
+        Assert.Equal(1, counter.hits);
+        Assert.Empty(model.calls);
         Assert.Empty(errors);
     }
 

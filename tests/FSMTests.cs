@@ -90,6 +90,11 @@ public class FSMTests : SceneTest
         Frames(3);
         Assert.Equal("A,A2", Shown());
         Assert.Empty(entered);
+        // Set inactive and active again while its container still points at it.
+        var state = fsm.GetState(a2);
+        state.isActive = false;
+        state.isActive = true;
+        Assert.True(state.isActive);
         Assert.Empty(errors);
     }
 

@@ -107,6 +107,7 @@ public class ListBoxTests : SceneTest
     {
         model.items.Add(new Entry("a"));
         model.items.Add(new Entry("b"));
+        model.items.Add(model.items[0]);
         var box = Box<ListBoxBinding>("items").GetComponent<ListBox>();
         Bind<ButtonBinding>(Child("Pick", box.template.gameObject), model, null).methodBinding.methodName = "Pick";
         root.SetActive(true);
@@ -122,13 +123,14 @@ public class ListBoxTests : SceneTest
         model.items.Add(new Entry("a"));
         model.items.Add(null);
         foreach (var n in new[] { "b", "c", "d", "e" }) model.items.Add(new Entry(n));
+        model.items.Insert(3, model.items[2]);
         var list = Child("List", root);
         Bind<GenericListBinding>(list, model, "items").startingIndex = 1;
         var items = new[] { Item("I0", list), Item("I1", list), Item("I2", list) };
         foreach (var item in items) item.SetActive(true);
         root.SetActive(true);
         Frames(2);
-        Assert.Equal(new[] { "b", "c", "d" }, items.Select(i => i.GetComponentInChildren<Text>().text));
+        Assert.Equal(new[] { "b", "b", "c" }, items.Select(i => i.GetComponentInChildren<Text>().text));
         Assert.Empty(errors);
     }
 

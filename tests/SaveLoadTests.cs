@@ -84,7 +84,7 @@ public class SaveLoadTests : SceneTest
         [PSOnSerialized] void WithArgs(int n) { loaded += 10; }
     }
     [PSSerializable(PSSerializationMode.Instantiate)]
-    public class Crate : MonoBehaviour { [PSSerialize] public int weight; }
+    public class Crate : MonoBehaviour { [PSSerialize] public int weight; public int weightAtAwake; void Awake() { weightAtAwake = weight; } }
     public class Plain : MonoBehaviour { }
     public class Game { [PSSerialize] public Player player; [PSSerialize] public List<Box> boxes = new List<Box>(); [PSSerialize] public List<Crate> crates = new List<Crate>(); }
 
@@ -110,8 +110,8 @@ public class SaveLoadTests : SceneTest
     [Fact]
     public void RuntimeHelperRestoresSceneObjects()
     {
+        // An active prefab: the clone's Awake still sees the loaded fields.
         var prefab = new GameObject("CratePrefab", typeof(Crate));
-        prefab.SetActive(false);
         Child("Lid", prefab);
         PSRuntimeSerializerHelper.RegisterPrefab(typeof(Crate), prefab);
         foreach (var marked in new[] { false, true })
@@ -143,6 +143,7 @@ public class SaveLoadTests : SceneTest
             Assert.True(box.gameObject.activeInHierarchy);
             var crate = back.crates[0];
             Assert.Equal(9, crate.weight);
+            Assert.Equal(9, crate.weightAtAwake);
             Assert.Equal("C1", crate.name);
             Assert.Same(root, crate.transform.parent);
             Assert.NotNull(crate.transform.Find("Lid"));
@@ -165,9 +166,13 @@ public class SaveLoadTests : SceneTest
         game.boxes[0].transform.SetParent(Child("Props", Child("Level2", root.parent.gameObject)).transform, false);
         ex = Assert.Throws<Exception>(() => PSRuntimeSerializerHelper.Serialize(game, root));
         Assert.Contains("not relative", ex.Message);
-        // With no root, a top-level box is saved and comes back without a parent.
-        game.boxes[0].transform.SetParent(null, false);
+        // With no root, a box comes back under the parent of the same whole path, a top-level box
+        // without a parent.
+        var props = game.boxes[0].transform.parent;
         var json = PSRuntimeSerializerHelper.Serialize(new Game { boxes = game.boxes });
+        Assert.Same(props, PSRuntimeSerializerHelper.Deserialize<Game>(json).boxes[0].transform.parent);
+        game.boxes[0].transform.SetParent(null, false);
+        json = PSRuntimeSerializerHelper.Serialize(new Game { boxes = game.boxes });
         Assert.Null(PSRuntimeSerializerHelper.Deserialize<Game>(json).boxes[0].transform.parent);
     }
 }

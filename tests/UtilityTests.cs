@@ -136,6 +136,10 @@ public class UtilityTests : SceneTest
         hit.triangleIndex = 0;
         Assert.Equal(0, PSRaycast.GetMaterialIndexFromHit(hit));
         Assert.Same(m0, PSRaycast.GetMaterialFromHit(hit));
+        // A box or sphere collider on the same object hits no triangle.
+        hit.triangleIndex = -1;
+        Assert.Equal(-1, PSRaycast.GetMaterialIndexFromHit(hit));
+        Assert.Null(PSRaycast.GetMaterialFromHit(hit));
 
         go.GetComponent<MeshFilter>().sharedMesh = null;
         Assert.Equal(-1, PSRaycast.GetMaterialIndexFromHit(hit));

@@ -144,11 +144,12 @@ namespace RenraTo {
 
         /// <summary>
         /// Needs traverse, which Awake only creates when rootContainer is set; with no root
-        /// container this throws on enable.
+        /// container nothing starts.
         /// </summary>
         void OnEnable()
         {
-            traverse.InitialTraverse(rootContainerState);
+            if (traverse != null)
+                traverse.InitialTraverse(rootContainerState);
         }
 
         public void InitializeFSM () {

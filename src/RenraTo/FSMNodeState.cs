@@ -37,7 +37,7 @@ namespace RenraTo {
                     return;
                 _isActive = value;
                 if (value) {
-                    if (container.activeNode != null)
+                    if (container.activeNode != null && container.activeNode != this)
                         container.activeNode.isActive = false;
                     container.activeNode = this;
                 }
