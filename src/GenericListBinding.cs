@@ -39,7 +39,7 @@ public class GenericListBinding : DataBindingBase
 		{
 			// The map is rebuilt from scratch on every update so removed items lose their
 			// transforms.
-			listBox.dataToTransfromDict.Clear();
+			listBox.dataToTransformDict.Clear();
 			System.Collections.IEnumerable items = (System.Collections.IEnumerable) value;
 
 			int childrenIndex = 0;
@@ -66,7 +66,7 @@ public class GenericListBinding : DataBindingBase
 				curTransform.GetComponent<ListBoxItem>().dataSource = item;
 
 				// An item that appears twice maps to its last transform.
-				listBox.dataToTransfromDict[item] = curTransform;
+				listBox.dataToTransformDict[item] = curTransform;
 
 				childrenIndex++;
 			}

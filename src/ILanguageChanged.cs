@@ -3,5 +3,5 @@
 /// </summary>
 public interface ILanguageChanged
 {
-	void OnLangugageChanged();
+	void OnLanguageChanged();
 }

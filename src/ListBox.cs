@@ -12,7 +12,7 @@ public class ListBox : MonoBehaviour
 	public Transform header;
 	public Transform trailer;
 
-	public Dictionary<object, Transform> dataToTransfromDict = new Dictionary<object, Transform>();
+	public Dictionary<object, Transform> dataToTransformDict = new Dictionary<object, Transform>();
 
 	private List<Transform> createdChildren = new List<Transform>();
 
@@ -57,6 +57,6 @@ public class ListBox : MonoBehaviour
 			Destroy(t.gameObject);
 		}
 		createdChildren.Clear();
-		dataToTransfromDict.Clear();
+		dataToTransformDict.Clear();
 	}
 }

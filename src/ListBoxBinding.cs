@@ -98,7 +98,7 @@ public class ListBoxBinding : DataBindingBase
             // appending to it.
             listBox.ClearChildren();
 
-            var adeedChildCount = 0;
+            var addedChildCount = 0;
 
             filter = null;
             if (filterContainer is IFilter)
@@ -128,18 +128,18 @@ public class ListBoxBinding : DataBindingBase
 
                 t.GetComponent<ListBoxItem>().dataSource = v;
                 // An item that appears twice maps to its last transform.
-                listBox.dataToTransfromDict[v] = t;
-                ++adeedChildCount;
+                listBox.dataToTransformDict[v] = t;
+                ++addedChildCount;
             }
 
             // With a threshold of 3, the header is shown for 0, 1 or 2 items; a threshold of 0
             // never shows it.
-            if ((listBox.header != null) && (adeedChildCount < showHeaderIfItemCountLessThan))
+            if ((listBox.header != null) && (addedChildCount < showHeaderIfItemCountLessThan))
             {
                 listBox.CreateTemplateHeader();
             }
 
-            if ((listBox.trailer != null) && (adeedChildCount < showTrailerIfItemCountLessThan))
+            if ((listBox.trailer != null) && (addedChildCount < showTrailerIfItemCountLessThan))
             {
                 listBox.CreateTemplateTrailer();
             }

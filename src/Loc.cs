@@ -14,7 +14,7 @@ public sealed class Loc : PSMonoBehaviour {
 
 	public static Loc instance { get; private set; }
 
-	public delegate string PostTranslateDelegate(string tranlation, string msgId, string language);
+	public delegate string PostTranslateDelegate(string translation, string msgId, string language);
 
 	/// <summary>
 	/// An optional hook applied to each found translation. Fallback msgIds skip it.
@@ -57,7 +57,7 @@ public sealed class Loc : PSMonoBehaviour {
 
 	private void RefreshBindings() {
 		foreach (ILanguageChanged binding in uiBindings) {
-			binding.OnLangugageChanged();
+			binding.OnLanguageChanged();
 		}
 		if (onRefreshLanguageBindings != null) onRefreshLanguageBindings();
 	}

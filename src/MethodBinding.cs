@@ -18,7 +18,7 @@ public class MethodBinding
 	/// True when the method has exactly one extra parameter, which then receives the data of the
 	/// containing list item.
 	/// </summary>
-	private bool userListBoxItemParameter;
+	private bool useListBoxItemParameter;
 
 	public void InitParameters(DataBindingBase parent, params Type[] parameterTypes)
 	{
@@ -35,7 +35,7 @@ public class MethodBinding
 		if (methodInfo == null || !methodInfo.DeclaringType.IsInstanceOfType(parent.currentSource))
 			methodInfo = parent.currentSource.GetType().GetMethod(methodName, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.FlattenHierarchy | BindingFlags.Instance);
 
-		userListBoxItemParameter = methodInfo != null && (methodInfo.GetParameters().Length == parameterTypes.Length + 1);
+		useListBoxItemParameter = methodInfo != null && (methodInfo.GetParameters().Length == parameterTypes.Length + 1);
 	}
 
 	public void Invoke(params object[] parameters)
@@ -43,7 +43,7 @@ public class MethodBinding
 		if (methodInfo != null)
 		{
 			var list = new List<object>(parameters);
-			if ((parent.parentListBoxItem != null) && userListBoxItemParameter)
+			if ((parent.parentListBoxItem != null) && useListBoxItemParameter)
 				list.Add(parent.parentListBoxItem.dataSource);
 
 

@@ -54,7 +54,7 @@ public class PSLocImageBinding : PSLocUIBinding {
 	}
 
 	/// <summary>
-	/// Filled before base.Start, so entries exist if OnLangugageChanged runs from there.
+	/// Filled before base.Start, so entries exist if OnLanguageChanged runs from there.
 	/// </summary>
 	protected override void Start() {
 		foreach (LocInfo languageInfo in languages) {
@@ -64,7 +64,7 @@ public class PSLocImageBinding : PSLocUIBinding {
 		base.Start();
 	}
 
-	public override void OnLangugageChanged() {
+	public override void OnLanguageChanged() {
 		// Throws KeyNotFoundException when the current language has no entry.
 		LocInfo locInfo = languageDict[Loc.instance.currentLanguage];
 		if (locInfo.replacementSprite == null) image.sprite = originalSprite;

@@ -18,7 +18,7 @@ public class PSLocTextBinding : PSLocUIBinding {
 		originalFontSize = text.fontSize;
 	}
 
-	public override void OnLangugageChanged() {
+	public override void OnLanguageChanged() {
 		// Can run before Awake, so the original font and size are captured first.
 		if (text == null) Awake();
 		text.text = Loc.GetTranslation(msgId);
@@ -33,6 +33,6 @@ public class PSLocTextBinding : PSLocUIBinding {
 
 	public void SetMsgId(string msgId) {
 		this.msgId = msgId;
-		OnLangugageChanged();
+		OnLanguageChanged();
 	}
 }

@@ -2,13 +2,13 @@ using UnityEngine;
 
 public abstract class PSLocUIBinding : PSMonoBehaviour, ILanguageChanged {
 
-    public abstract void OnLangugageChanged();
+    public abstract void OnLanguageChanged();
 
     protected virtual void Start() {
         Loc.instance.InitializeUIBinding(this);
         // Calls the handler once on start so the element shows the current language before any
         // language change fires.
-        OnLangugageChanged();
+        OnLanguageChanged();
     }
 
     void OnDestroy(){

@@ -46,7 +46,7 @@ public class TextBinding : DataBindingBase, ILanguageChanged
         }
 	}
 
-	public void OnLangugageChanged()
+	public void OnLanguageChanged()
 	{
 		text.text = Loc.GetTranslation(msgId);
 
@@ -80,7 +80,7 @@ public class TextBinding : DataBindingBase, ILanguageChanged
 			if (value is string)
 			{
 				msgId = (string)value;
-				OnLangugageChanged();
+				OnLanguageChanged();
 			}
 			else
 			{

@@ -112,7 +112,7 @@ public class ListBoxTests : SceneTest
         Bind<ButtonBinding>(Child("Pick", box.template.gameObject), model, null).methodBinding.methodName = "Pick";
         root.SetActive(true);
         Frames(2);
-        box.dataToTransfromDict[model.items[1]].GetComponentInChildren<Button>().onClick.Invoke();
+        box.dataToTransformDict[model.items[1]].GetComponentInChildren<Button>().onClick.Invoke();
         Assert.Equal(new[] { model.items[1] }, model.picked);
         Assert.Empty(errors);
     }
