@@ -5,15 +5,15 @@ public static class DateTimeExtensions
 	public static string ToString(this TimeSpan timeSpan, string format)
 	{
 		long ticks = timeSpan.Ticks;
-		string text = string.Empty;
-		if (ticks < 0L)
+		string sign = string.Empty;
+		if (ticks < 0)
 		{
-			text = "-";
+			sign = "-";
 			ticks = -ticks;
 		}
 
 		// Formats the magnitude as a DateTime that many ticks after year 1 and puts a sign in
 		// front. Spans of a day or more show as date parts, not as a day count.
-		return text + new DateTime(ticks).ToString(format);
+		return sign + new DateTime(ticks).ToString(format);
 	}
 }

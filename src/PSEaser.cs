@@ -272,9 +272,9 @@ public class PSEaseAlpha : PSEaseBase
 
 		float currentAlpha = inAlpha;
 
-		var tweener = DOTween.To(() => currentAlpha, rot => {
-			currentAlpha = rot;
-			group.alpha = rot;
+		var tweener = DOTween.To(() => currentAlpha, alpha => {
+			currentAlpha = alpha;
+			group.alpha = alpha;
 		}, outAlpha, easeDuration);
 
 		tweener.SetUpdate(!easer.useTimeScale);

@@ -39,9 +39,9 @@ public class PSLocImageBinding : PSLocUIBinding {
 		Loc instance = GameObject.Find("Localization").GetComponent<Loc>();
 		foreach (Loc.LocInfo locInfo in instance.languages) {
 			LocInfo specific = null;
-			foreach (LocInfo specific0 in languages) {
-				if (specific0.name == locInfo.name) {
-					specific = specific0;
+			foreach (LocInfo candidate in languages) {
+				if (candidate.name == locInfo.name) {
+					specific = candidate;
 					break;
 				}
 			}

@@ -32,23 +32,23 @@ public static class PSMath {
 
     public static Vector3 ProjectPointLine(Vector3 point, Vector3 lineStart, Vector3 lineEnd, out float parameter) {
 
-        Vector3 rhs = point - lineStart;
+        Vector3 toPoint = point - lineStart;
 
-        Vector3 vector2 = lineEnd - lineStart;
+        Vector3 line = lineEnd - lineStart;
 
-        float magnitude = vector2.magnitude;
-        Vector3 lhs = vector2;
+        float magnitude = line.magnitude;
+        Vector3 direction = line;
 
-        // A near-zero segment keeps lhs unnormalized; the clamp then sends the point to lineStart.
+        // A near-zero segment keeps direction unnormalized; the clamp then sends the point to lineStart.
         if (magnitude > 1e-06f) {
-            lhs = (Vector3)(lhs / magnitude);
+            direction = direction / magnitude;
         }
 
-        float num2 = Vector3.Dot(lhs, rhs);
-        num2 = Mathf.Clamp(num2, 0f, magnitude);
+        float distanceAlongLine = Vector3.Dot(direction, toPoint);
+        distanceAlongLine = Mathf.Clamp(distanceAlongLine, 0f, magnitude);
         // parameter is 0..1 along the segment, and 0 for a zero-length one.
-        parameter = magnitude > 0f ? num2 / magnitude : 0f;
-        return (lineStart + ((Vector3)(lhs * num2)));
+        parameter = magnitude > 0f ? distanceAlongLine / magnitude : 0f;
+        return lineStart + direction * distanceAlongLine;
     }
 
     public static Vector3 ProjectPointLine(Vector3 point, Vector3 lineStart, Vector3 lineEnd) {

@@ -184,29 +184,29 @@ public class PSMonoBehaviourConverter : fsConverter {
             MonoBehaviour beh = (MonoBehaviour)instance;
             t = beh.transform;
 
-            object name = string.Empty;
+            object value = string.Empty;
 
-            if (DeserializeMember(ref result, ref data, "go_name", typeof(string), ref name)) t.gameObject.name = (string)name;
+            if (DeserializeMember(ref result, ref data, "go_name", typeof(string), ref value)) t.gameObject.name = (string)value;
 
-            name = string.Empty;
+            value = string.Empty;
 
             // The parent is set before the world position, so the world position stays what was
             // saved.
-            if (DeserializeMember(ref result, ref data, "go_path", typeof(string), ref name)) t.parent = PSRuntimeSerializerHelper.GetRelativeTransform((string)name);
+            if (DeserializeMember(ref result, ref data, "go_path", typeof(string), ref value)) t.parent = PSRuntimeSerializerHelper.GetRelativeTransform((string)value);
 
             // The default values only give the right boxed type; they are overwritten when the key
             // exists.
-            name = Vector3.zero;
+            value = Vector3.zero;
 
-            if (DeserializeMember(ref result, ref data, "transform_position", typeof(Vector3), ref name)) t.position = (Vector3) name;
+            if (DeserializeMember(ref result, ref data, "transform_position", typeof(Vector3), ref value)) t.position = (Vector3) value;
 
-            name = Quaternion.identity;
+            value = Quaternion.identity;
 
-            if (DeserializeMember(ref result, ref data, "transform_rotation", typeof(Quaternion), ref name)) t.rotation = (Quaternion)name;
+            if (DeserializeMember(ref result, ref data, "transform_rotation", typeof(Quaternion), ref value)) t.rotation = (Quaternion)value;
 
-            name = Vector3.one;
+            value = Vector3.one;
 
-            if (DeserializeMember(ref result, ref data, "transform_scale", typeof(Vector3), ref name)) t.localScale = (Vector3)name;
+            if (DeserializeMember(ref result, ref data, "transform_scale", typeof(Vector3), ref value)) t.localScale = (Vector3)value;
         }
 
         PSMemberInfo[] members = PSReflection.GetPSMembers(instance.GetType());

@@ -9,14 +9,14 @@ public static class PSRaycast {
 	public static int GetMaterialIndexFromHit(RaycastHit hit) {
 		Mesh mesh = GetMesh(hit.collider.gameObject);
 		if (mesh && hit.triangleIndex >= 0) {
-			int[] a = new[] {
+			int[] hitTriangle = new[] {
 				mesh.triangles[hit.triangleIndex * 3], mesh.triangles[hit.triangleIndex * 3 + 1],
 				mesh.triangles[hit.triangleIndex * 3 + 2]
 			};
 			for (int m = 0; m < mesh.subMeshCount; m++) {
-				int[] b = mesh.GetTriangles(m);
-				for (int r = 0; r < b.Length; r += 3) {
-					if (b[r] == a[0] && b[r + 1] == a[1] && b[r + 2] == a[2]) {
+				int[] subMeshTriangles = mesh.GetTriangles(m);
+				for (int r = 0; r < subMeshTriangles.Length; r += 3) {
+					if (subMeshTriangles[r] == hitTriangle[0] && subMeshTriangles[r + 1] == hitTriangle[1] && subMeshTriangles[r + 2] == hitTriangle[2]) {
 						return m;
 					}
 				}
@@ -28,14 +28,14 @@ public static class PSRaycast {
 	public static Material GetMaterialFromHit(RaycastHit hit) {
 		Mesh mesh = GetMesh(hit.collider.gameObject);
 		if (mesh && hit.triangleIndex >= 0) {
-			int[] a = new[] {
+			int[] hitTriangle = new[] {
 				mesh.triangles[hit.triangleIndex * 3], mesh.triangles[hit.triangleIndex * 3 + 1],
 				mesh.triangles[hit.triangleIndex * 3 + 2]
 			};
 			for (int m = 0; m < mesh.subMeshCount; m++) {
-				int[] b = mesh.GetTriangles(m);
-				for (int r = 0; r < b.Length; r += 3) {
-					if (b[r] == a[0] && b[r + 1] == a[1] && b[r + 2] == a[2]) {
+				int[] subMeshTriangles = mesh.GetTriangles(m);
+				for (int r = 0; r < subMeshTriangles.Length; r += 3) {
+					if (subMeshTriangles[r] == hitTriangle[0] && subMeshTriangles[r + 1] == hitTriangle[1] && subMeshTriangles[r + 2] == hitTriangle[2]) {
 						// Assumes renderer materials are ordered like submeshes.
 						return hit.collider.GetComponent<Renderer>().sharedMaterials[m];
 					}
