@@ -205,7 +205,7 @@ public class ColorHSV
         }
         else
         {
-            _S = (float)(delta / max);
+            _S = delta / max;
             float dR = (((max - _R) / 6f) + (delta / 2f)) / delta;
             float dG = (((max - _G) / 6f) + (delta / 2f)) / delta;
             float dB = (((max - _B) / 6f) + (delta / 2f)) / delta;

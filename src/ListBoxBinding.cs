@@ -121,7 +121,7 @@ public class ListBoxBinding : DataBindingBase
 
                 if (typeTemplates.ContainsKey(v.GetType()))
                 {
-                    t = listBox.AddChild((Transform)Instantiate(typeTemplates[v.GetType()]), false);
+                    t = listBox.AddChild(Instantiate(typeTemplates[v.GetType()]), false);
                 }
                 else
                     t = listBox.CreateTemplateChild();

@@ -109,7 +109,7 @@ public class RawPictureUrlBinding : DataBindingBase
 
     public static IEnumerator GetSpriteFromUrl(string url, SpriteHolder spriteHolder, GameObject context)
     {
-        WWW www = new UnityEngine.WWW(url);
+        WWW www = new WWW(url);
         yield return www;
         // Any non-empty error ends the load with no texture set.
         if (www.error != null && www.error != string.Empty)
@@ -118,7 +118,6 @@ public class RawPictureUrlBinding : DataBindingBase
             yield break;
         }
 
-        var tex = www.textureNonReadable;
-        spriteHolder.sprite = tex;
+        spriteHolder.sprite = www.textureNonReadable;
     }
 }

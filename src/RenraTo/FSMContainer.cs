@@ -38,7 +38,7 @@ namespace RenraTo {
         public FSMTransition GetTransition (FSMNode from, FSMNode to) {
             for (int i = 0; i < transitions.Count; i++) {
                 var t = transitions[i];
-                if (t.from == @from && t.to == to)
+                if (t.from == from && t.to == to)
                     return t;
             }
             return null;
